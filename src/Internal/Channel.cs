@@ -170,7 +170,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
             return null;
         }
 
-        public override ITableRowViewModel CreateTableRowViewModel(IInstrument instrument)
+        public override InstrumentFramework.ITableRowViewModel CreateTableRowViewModel(IInstrument instrument)
         {
             return null;
         }

@@ -41,7 +41,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
             Items.Add(CreateShellButton(RefreshCommand()));
 
             Items.Add(CreateVerticalSeparator(HorizontalAlignment.Left));
-            AddFilterControls();
+            AddFilterControls(((TableViewModel)ViewModel).OnFilterTextChanged);
         }
 
         private ICommandEx RefreshCommand()
