@@ -1,0 +1,9 @@
+namespace InstrumentHost
+{
+    internal static class Program
+    {
+        private static void Main(string[] args)
+        {
+        }
+    }
+}
