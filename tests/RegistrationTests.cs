@@ -1,6 +1,10 @@
 using System.Linq;
-using NationalInstruments.InstrumentFramework;
+using System.Reflection;
+using NationalInstruments.Composition;
+using NationalInstruments.DocumentModel;
 using NationalInstruments.InstrumentFramework.Camera;
+using NationalInstruments.InstrumentFramework.Camera.SourceModel;
+using NationalInstruments.SourceModel.Envoys;
 using Xunit;
 
 namespace Camera.Tests
@@ -18,7 +22,21 @@ namespace Camera.Tests
 
             Assert.NotSame(first, second);
             Assert.Equal(1, host.DeviceManager.Devices.Count(device => device.Name == "  !FirstSource"));
-            Assert.Equal("Camera", factory.Name);
+            Assert.Equal(new object[] { "Camera", "Video input", true, false, 0.209 }, new object[] { factory.Name, factory.SignalType, factory.HasInputChannels, factory.HasOutputChannels, factory.Weight });
+        }
+
+        [Fact]
+        public void DocumentTypePanelAndEnvoysBindToTheInstrumentName()
+        {
+            const string name = InstrumentFactory.UnlocalizedInstrumentName;
+            var documentType = typeof(TaskDocumentType).GetCustomAttribute<ExportDocumentAndFileTypeAttribute>();
+            var document = (CameraTaskDocument)new TaskDocumentType().CreateDocument(null);
+
+            Assert.Equal(new[] { name, ".config" }, new[] { documentType.Name, documentType.FileExtension });
+            Assert.False(document.ShowConfigurationPane);
+            Assert.Equal(name, typeof(InstrumentFactory).GetCustomAttribute<ExportInstrumentFactoryAttribute>().Name);
+            Assert.Equal(name, new SoftFrontPanel().InstrumentName);
+            Assert.All(new[] { typeof(TaskInitializeEnvoyFactory), typeof(TaskProjectItemInfoFactory) }, type => Assert.Equal(name, type.GetCustomAttribute<BindsToModelDefinitionTypeAttribute>().Name));
         }
     }
 }
