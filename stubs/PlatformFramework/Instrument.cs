@@ -260,6 +260,9 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Adds a channel for the source.</summary>
         IChannel AddChannel(string source);
 
+        /// <summary>Creates a channel for the source in the place of the channel.</summary>
+        IChannel ReplaceChannel(IChannel channel, string source);
+
         /// <summary>Removes the channel.</summary>
         void RemoveChannel(IChannel channel);
     }
@@ -652,30 +655,9 @@ namespace NationalInstruments.InstrumentFramework
 
             public QueueManager(BaseInstrument<TMemento, TDriverOperations, TDeviceCapabilities> instrument) => this.instrument = instrument;
 
-            public IChannel AddChannel(string source)
-            {
-                IChannel channel = null;
-                instrument.UpdateHardwareWithAction(new UpdateAction(
-                    () =>
-                    {
-                        var memento = instrument.Memento;
-                        var device = instrument.DeviceManager.Devices.FirstOrDefault(d => d.Source == source);
-                        channel = memento.AddChannel(new ChannelSpecification(
-                            source,
-                            device?.ProductIdentifier ?? 0,
-                            device?.DeviceConnectionMode ?? DeviceConnectionMode.Normal,
-                            device?.DevicePresence ?? DevicePresence.NotPresent));
-                        channel.Initialize(instrument.InstrumentOperations.DriverOperations);
-                        memento.OnChannelsAdded(new[] { channel }, new DeviceListInformation());
-                        foreach (var observer in instrument.channelCollectionObservers.ToList())
-                        {
-                            observer.OnAddChannels(memento, new[] { channel });
-                            observer.UpdateChannels(memento, memento.Channels);
-                        }
-                    },
-                    UpdateBehavior.UpdateAll));
-                return channel;
-            }
+            public IChannel AddChannel(string source) => Add(source, null);
+
+            public IChannel ReplaceChannel(IChannel channel, string source) => Add(source, channel);
 
             public void RemoveChannel(IChannel channel)
             {
@@ -683,6 +665,44 @@ namespace NationalInstruments.InstrumentFramework
                 memento.RemoveChannel(channel);
                 memento.OnChannelsRemoved(new[] { channel }, new DeviceListInformation());
                 instrument.channelCollectionObservers.ToList().ForEach(observer => observer.OnRemoveChannels(memento, new[] { channel }));
+            }
+
+            /// <summary>Creates the channel while the one it replaces still stands, then puts it in that one's place.</summary>
+            private IChannel Add(string source, IChannel replaced)
+            {
+                IChannel channel = null;
+                instrument.UpdateHardwareWithAction(new UpdateAction(
+                    () =>
+                    {
+                        var memento = instrument.Memento;
+                        var device = instrument.DeviceManager.Devices.FirstOrDefault(d => d.Source == source);
+                        channel = memento.AddChannel(
+                            new ChannelSpecification(
+                                source,
+                                device?.ProductIdentifier ?? 0,
+                                device?.DeviceConnectionMode ?? DeviceConnectionMode.Normal,
+                                device?.DevicePresence ?? DevicePresence.NotPresent),
+                            replaced);
+                        channel.Initialize(instrument.InstrumentOperations.DriverOperations);
+                        if (replaced != null)
+                        {
+                            memento.OnChannelsRemoved(new[] { replaced }, new DeviceListInformation());
+                        }
+
+                        memento.OnChannelsAdded(new[] { channel }, new DeviceListInformation());
+                        foreach (var observer in instrument.channelCollectionObservers.ToList())
+                        {
+                            if (replaced != null)
+                            {
+                                observer.OnRemoveChannels(memento, new[] { replaced });
+                            }
+
+                            observer.OnAddChannels(memento, new[] { channel });
+                            observer.UpdateChannels(memento, memento.Channels);
+                        }
+                    },
+                    UpdateBehavior.UpdateAll));
+                return channel;
             }
         }
     }

@@ -230,12 +230,21 @@ namespace NationalInstruments.InstrumentFramework
             UpdateAttributeAccessInternal(initialize);
         }
 
-        /// <summary>Creates a channel through CreateChannel and adds it.</summary>
-        internal IChannel AddChannel(IChannelSpecification specification)
+        /// <summary>Creates a channel through CreateChannel and adds it, or puts it in the place of the replaced one.</summary>
+        internal IChannel AddChannel(IChannelSpecification specification, IChannel replaced)
         {
-            var name = string.Format(ChannelNameFormat, channels.Count);
-            var channel = CreateChannel(name, string.Format(ChannelAliasFormat, specification.Source, name), channels.Count, this, specification);
-            channels.Add(channel);
+            var index = replaced == null ? channels.Count : channels.IndexOf(replaced);
+            var name = string.Format(ChannelNameFormat, index);
+            var channel = CreateChannel(name, string.Format(ChannelAliasFormat, specification.Source, name), index, this, specification);
+            if (replaced == null)
+            {
+                channels.Add(channel);
+            }
+            else
+            {
+                channels[index] = channel;
+            }
+
             return channel;
         }
 

@@ -216,7 +216,7 @@ namespace NationalInstruments.InstrumentFramework.Internal
 {
     /// <summary>
     /// Selects another source by removing the channel whose source this is and creating one for the
-    /// new source.
+    /// new source in its place.
     /// </summary>
     public class EnumViewModelAttributeStrategyForEnumAttributeWithChannelRemoveCreate<T> : IEnumViewModelAttributeStrategy
     {
@@ -237,8 +237,7 @@ namespace NationalInstruments.InstrumentFramework.Internal
                 () =>
                 {
                     var channel = instrument.Memento.Channels.First(c => ReferenceEquals(c.Source, attribute));
-                    instrument.ChannelQueueManager.RemoveChannel(channel);
-                    instrument.ChannelQueueManager.AddChannel(Convert.ToString(value));
+                    instrument.ChannelQueueManager.ReplaceChannel(channel, Convert.ToString(value));
                 },
                 UpdateBehavior.RespectHardwareProperty));
         }
