@@ -71,14 +71,21 @@ namespace InstrumentHost
             notifications = new InstrumentNotificationCollection();
             Register(new InstrumentConstructorParameters(deviceManager, factory, notifications, null));
             Console.WriteLine("data folder: " + dataFolder);
-            if (File.Exists(documentPath))
+            if (!File.Exists(documentPath))
             {
-                document.Open(documentPath);
-                Console.WriteLine("opened " + documentPath + (Memento.Channels.Any() ? ": camera " + Memento.SelectedChannel.Source.CurrentValueAsString : string.Empty));
+                Console.WriteLine("new document " + documentPath);
             }
             else
             {
-                Console.WriteLine("new document " + documentPath);
+                try
+                {
+                    document.Open(documentPath);
+                    Console.WriteLine("opened " + documentPath + (Memento.Channels.Any() ? ": camera " + Memento.SelectedChannel.Source.CurrentValueAsString : string.Empty));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("error: opening " + documentPath + ": " + e.Message);
+                }
             }
 
             var seen = new HashSet<Notification>();
