@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NationalInstruments.Controls;
+using NationalInstruments.Controls.Tables.Model;
 using NationalInstruments.InstrumentFramework;
 using NationalInstruments.InstrumentFramework.Camera;
 using NationalInstruments.InstrumentFramework.Camera.Internal;
 using NationalInstruments.InstrumentFramework.Document.Design;
 using NationalInstruments.InstrumentFramework.Internal;
+using NationalInstruments.InstrumentFramework.Resources;
 using SimulatedCamera;
 
 namespace Camera.Tests

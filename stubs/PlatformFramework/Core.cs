@@ -147,10 +147,4 @@ namespace NationalInstruments.Core
         string LabelTitle { get; set; }
     }
 
-    /// <summary>
-    /// The parameter a command runs with.
-    /// </summary>
-    public interface ICommandParameter
-    {
-    }
 }

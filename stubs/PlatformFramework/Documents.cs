@@ -9,6 +9,17 @@ using Newtonsoft.Json.Linq;
 
 namespace NationalInstruments.Shell
 {
+    /// <summary>Exports an envoy service factory.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ExportEnvoyServiceFactoryAttribute : Attribute
+    {
+        /// <summary>Initializes a new instance of the <see cref="ExportEnvoyServiceFactoryAttribute"/> class.</summary>
+        public ExportEnvoyServiceFactoryAttribute(Type serviceType) => ServiceType = serviceType;
+
+        /// <summary>Gets the service type.</summary>
+        public Type ServiceType { get; }
+    }
+
     /// <summary>A document the shell shows.</summary>
     public abstract class Document
     {
@@ -36,17 +47,6 @@ namespace NationalInstruments.SourceModel.Envoys
     /// <summary>Initializes envoys.</summary>
     public interface IInitializeEnvoy
     {
-    }
-
-    /// <summary>Exports an envoy service factory.</summary>
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExportEnvoyServiceFactoryAttribute : Attribute
-    {
-        /// <summary>Initializes a new instance of the <see cref="ExportEnvoyServiceFactoryAttribute"/> class.</summary>
-        public ExportEnvoyServiceFactoryAttribute(Type serviceType) => ServiceType = serviceType;
-
-        /// <summary>Gets the service type.</summary>
-        public Type ServiceType { get; }
     }
 
     /// <summary>Binds a factory to a model definition type by name.</summary>

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
+using NationalInstruments.InstrumentFramework;
 using NationalInstruments.InstrumentFramework.Behavior;
 using NationalInstruments.InstrumentFramework.Configuration;
 using NationalInstruments.InstrumentFramework.Manifests;
@@ -147,11 +148,6 @@ namespace NationalInstruments.InstrumentFramework
         IDataRecorderObserver RecorderObserver { get; set; }
     }
 
-    /// <summary>Something captured.</summary>
-    public interface IData
-    {
-    }
-
     /// <summary>What the host hands to an instrument factory.</summary>
     public class InstrumentConstructorParameters
     {
@@ -226,22 +222,6 @@ namespace NationalInstruments.InstrumentFramework
 
         /// <summary>Gets the update behavior.</summary>
         public UpdateBehavior UpdateBehavior { get; }
-    }
-
-    /// <summary>Holds back hardware updates until it is disposed, then runs them.</summary>
-    public sealed class InstrumentUpdateLock : IDisposable
-    {
-        private readonly IInstrumentUpdates instrument;
-
-        /// <summary>Initializes a new instance of the <see cref="InstrumentUpdateLock"/> class.</summary>
-        public InstrumentUpdateLock(IInstrument instrument)
-        {
-            this.instrument = (IInstrumentUpdates)instrument;
-            this.instrument.BeginUpdate();
-        }
-
-        /// <inheritdoc />
-        public void Dispose() => instrument.EndUpdate();
     }
 
     /// <summary>What the framework itself calls on an instrument.</summary>
@@ -705,5 +685,24 @@ namespace NationalInstruments.InstrumentFramework
                 return channel;
             }
         }
+    }
+}
+
+namespace NationalInstruments.Core
+{
+    /// <summary>Holds back hardware updates until it is disposed, then runs them.</summary>
+    public sealed class InstrumentUpdateLock : IDisposable
+    {
+        private readonly IInstrumentUpdates instrument;
+
+        /// <summary>Initializes a new instance of the <see cref="InstrumentUpdateLock"/> class.</summary>
+        public InstrumentUpdateLock(IInstrument instrument)
+        {
+            this.instrument = (IInstrumentUpdates)instrument;
+            this.instrument.BeginUpdate();
+        }
+
+        /// <inheritdoc />
+        public void Dispose() => instrument.EndUpdate();
     }
 }

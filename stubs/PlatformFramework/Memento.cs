@@ -21,6 +21,13 @@ namespace NationalInstruments.SystemDesigner
 
 namespace NationalInstruments.InstrumentFramework.Resources
 {
+    /// <summary>Actions run when model attributes change.</summary>
+    public interface IModelAttributeActionList
+    {
+        /// <summary>Runs the actions whose attributes changed.</summary>
+        void OnChangeAttributes(IEnumerable<IAttribute> attributes);
+    }
+
     /// <summary>Display settings.</summary>
     public interface IDisplaySettings
     {

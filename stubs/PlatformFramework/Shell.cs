@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Media;
 using NationalInstruments.Composition;
+using NationalInstruments.Controls.Shell;
 using NationalInstruments.Core;
 
 namespace NationalInstruments.Controls
@@ -19,6 +20,13 @@ namespace NationalInstruments.Controls
 
 namespace NationalInstruments.Controls.Shell
 {
+    /// <summary>
+    /// The parameter a command runs with.
+    /// </summary>
+    public interface ICommandParameter
+    {
+    }
+
     /// <summary>A command parameter for checkable buttons.</summary>
     public class CheckableCommandParameter : ICommandParameter
     {

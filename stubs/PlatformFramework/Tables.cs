@@ -10,6 +10,11 @@ using NationalInstruments.Core;
 
 namespace NationalInstruments.Controls.Tables.Model
 {
+    /// <summary>Something captured.</summary>
+    public interface IData
+    {
+    }
+
     /// <summary>A column of a table.</summary>
     public interface IDataColumn
     {
@@ -181,23 +186,6 @@ namespace NationalInstruments.Controls.Tables.Model
         }
     }
 
-    /// <summary>A filter on rows.</summary>
-    public class FilterDescription
-    {
-        /// <summary>Initializes a new instance of the <see cref="FilterDescription"/> class.</summary>
-        public FilterDescription(Predicate<object> predicate, string description)
-        {
-            Predicate = predicate;
-            Description = description;
-        }
-
-        /// <summary>Gets what a shown row must match.</summary>
-        public Predicate<object> Predicate { get; }
-
-        /// <summary>Gets the description.</summary>
-        public string Description { get; }
-    }
-
     /// <summary>Rows shown together.</summary>
     public class RowCollection
     {
@@ -218,6 +206,23 @@ namespace NationalInstruments.Controls.Tables.Model
 
 namespace NationalInstruments.Controls.Tables.ViewModel
 {
+    /// <summary>A filter on rows.</summary>
+    public class FilterDescription
+    {
+        /// <summary>Initializes a new instance of the <see cref="FilterDescription"/> class.</summary>
+        public FilterDescription(Predicate<object> predicate, string description)
+        {
+            Predicate = predicate;
+            Description = description;
+        }
+
+        /// <summary>Gets what a shown row must match.</summary>
+        public Predicate<object> Predicate { get; }
+
+        /// <summary>Gets the description.</summary>
+        public string Description { get; }
+    }
+
     /// <summary>
     /// The view model of a configuration table: the rows its data source holds, filtered, and the
     /// selection.

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.Core;
+using NationalInstruments.InstrumentFramework.Resources;
 
 namespace NationalInstruments.InstrumentFramework
 {
@@ -58,13 +59,6 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Adds an action for a view-model attribute.</summary>
         void Add(IViewModelAttribute attribute, Action action);
 
-        /// <summary>Runs the actions whose attributes changed.</summary>
-        void OnChangeAttributes(IEnumerable<IAttribute> attributes);
-    }
-
-    /// <summary>Actions run when model attributes change.</summary>
-    public interface IModelAttributeActionList
-    {
         /// <summary>Runs the actions whose attributes changed.</summary>
         void OnChangeAttributes(IEnumerable<IAttribute> attributes);
     }

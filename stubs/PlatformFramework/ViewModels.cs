@@ -3,7 +3,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.Composition;
+using NationalInstruments.Controls.Tables.Model;
 using NationalInstruments.Core;
+using NationalInstruments.InstrumentFramework.Resources;
 
 namespace NationalInstruments.InstrumentFramework
 {
