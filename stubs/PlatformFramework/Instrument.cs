@@ -635,23 +635,52 @@ namespace NationalInstruments.InstrumentFramework
 
             public QueueManager(BaseInstrument<TMemento, TDriverOperations, TDeviceCapabilities> instrument) => this.instrument = instrument;
 
+            private readonly Queue<Action> requests = new Queue<Action>();
+            private bool busy;
+
             public IChannel AddChannel(string source) => Add(source, null);
 
             public IChannel ReplaceChannel(IChannel channel, string source) => Add(source, channel);
 
             public void RemoveChannel(IChannel channel)
             {
-                var memento = instrument.Memento;
-                memento.RemoveChannel(channel);
-                memento.OnChannelsRemoved(new[] { channel }, new DeviceListInformation());
-                instrument.channelCollectionObservers.ToList().ForEach(observer => observer.OnRemoveChannels(memento, new[] { channel }));
+                Run(() =>
+                {
+                    var memento = instrument.Memento;
+                    memento.RemoveChannel(channel);
+                    memento.OnChannelsRemoved(new[] { channel }, new DeviceListInformation());
+                    instrument.channelCollectionObservers.ToList().ForEach(observer => observer.OnRemoveChannels(memento, new[] { channel }));
+                });
+            }
+
+            /// <summary>Runs a request, or queues it while an earlier one runs (an observer may ask for another channel).</summary>
+            private void Run(Action request)
+            {
+                requests.Enqueue(request);
+                if (busy)
+                {
+                    return;
+                }
+
+                busy = true;
+                try
+                {
+                    while (requests.Count > 0)
+                    {
+                        requests.Dequeue()();
+                    }
+                }
+                finally
+                {
+                    busy = false;
+                }
             }
 
             /// <summary>Creates the channel while the one it replaces still stands, then puts it in that one's place.</summary>
             private IChannel Add(string source, IChannel replaced)
             {
                 IChannel channel = null;
-                instrument.UpdateHardwareWithAction(new UpdateAction(
+                Run(() => instrument.UpdateHardwareWithAction(new UpdateAction(
                     () =>
                     {
                         var memento = instrument.Memento;
@@ -681,7 +710,7 @@ namespace NationalInstruments.InstrumentFramework
                             observer.UpdateChannels(memento, memento.Channels);
                         }
                     },
-                    UpdateBehavior.UpdateAll));
+                    UpdateBehavior.UpdateAll)));
                 return channel;
             }
         }
