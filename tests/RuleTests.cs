@@ -109,5 +109,19 @@ namespace Camera.Tests
             Assert.False(channel.UpdateAttributeTree || memento.ForceCameraRefresh);
             Assert.DoesNotContain(channel.Source.SupportedEnumValueInformationPairs, pair => pair.Key == "cam1");
         }
+
+        [Fact]
+        public void CancelAbortsTheAcquisition()
+        {
+            var host = new TestHost("cam0");
+            var instrument = host.CreateInstrument();
+            TestHost.Select(instrument, "cam0");
+            instrument.Start();
+
+            instrument.Cancel();
+
+            Assert.False(host.Driver.TryRead(out _, out _));
+            Assert.Throws<System.InvalidOperationException>(() => instrument.Poll());
+        }
     }
 }
