@@ -36,12 +36,25 @@ namespace InstrumentHost
         /// <summary>The "no camera" source the plug-in adds to the device manager.</summary>
         private const string NoCameraSource = "  !FirstSource";
 
+        /// <summary>The document file, saved by save and reopened at start.</summary>
         private static string documentPath;
+
+        /// <summary>The folder of the cameras' own .icd files.</summary>
         private static string dataFolder;
+
+        /// <summary>The driver factory handed to the instrument; it holds the simulated cameras.</summary>
         private static CameraDriverFactory factory;
+
+        /// <summary>The host's device manager.</summary>
         private static DeviceManager deviceManager;
+
+        /// <summary>The host's notification collection.</summary>
         private static InstrumentNotificationCollection notifications;
+
+        /// <summary>The instrument the plug-in's factory created.</summary>
         private static Instrument instrument;
+
+        /// <summary>The document the plug-in's document type created.</summary>
         private static TaskDocument document;
 
         /// <summary>Gets the instrument's memento.</summary>
@@ -175,9 +188,10 @@ namespace InstrumentHost
                     break;
                 case "load":
                     // The File menu's Load Configuration...: the dialog is answered by DialogAnswer.
-                    DialogAnswer.Answer(argument);
+                    var file = argument == null ? null : string.Join(" ", words.Skip(1));
+                    DialogAnswer.Answer(file);
                     instrument.UpdateHardwareWithAction(new UpdateAction(() => instrument.LoadConfiguration(), UpdateBehavior.UpdateAll));
-                    Console.WriteLine(argument == null ? "load cancelled" : "loaded " + Path.GetFullPath(argument));
+                    Console.WriteLine(file == null ? "load cancelled" : "loaded " + Path.GetFullPath(file));
                     ListAttributes();
                     break;
                 case "save":
