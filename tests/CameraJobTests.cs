@@ -92,6 +92,25 @@ namespace Camera.Tests
         }
 
         [Fact]
+        public void LoadConfigurationReadsTheChosenFileAndCancelChangesNothing()
+        {
+            var host = new TestHost("cam0");
+            var instrument = host.CreateInstrument();
+            var gain = TestHost.Attribute(TestHost.Select(instrument, "cam0"), Gain);
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".icd");
+            File.WriteAllText(file, "{ \"" + Gain + "\": 4.5 }");
+            Action load = () => instrument.UpdateHardwareWithAction(new UpdateAction(instrument.LoadConfiguration, UpdateBehavior.UpdateAll));
+
+            InstrumentHost.DialogAnswer.Answer(null);
+            load();
+            Assert.Equal(1.0, gain.CurrentValueAsObject);
+
+            InstrumentHost.DialogAnswer.Answer(file);
+            load();
+            Assert.Equal(4.5, gain.CurrentValueAsObject);
+        }
+
+        [Fact]
         public void SaveConfigurationWritesTheCamerasOwnFile()
         {
             var host = new TestHost("cam0");
