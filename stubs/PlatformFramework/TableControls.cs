@@ -180,7 +180,7 @@ namespace NationalInstruments.Controls.Tables.View
     {
         /// <summary>The view model property.</summary>
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(
-            nameof(ViewModel), typeof(SctViewModel), typeof(ScalableConfigurationTable), new PropertyMetadata(null, (d, e) => ((ScalableConfigurationTable)d).Build()));
+            nameof(ViewModel), typeof(SctViewModel), typeof(ScalableConfigurationTable), new PropertyMetadata(null, (d, e) => ((ScalableConfigurationTable)d).OnViewModelChanged((SctViewModel)e.OldValue, (SctViewModel)e.NewValue)));
 
         private SctDataViewerBehavior behavior;
 
@@ -228,8 +228,24 @@ namespace NationalInstruments.Controls.Tables.View
             }
 
             DataViewer.ItemsSource = ViewModel.VisibleRows;
-            ViewModel.PropertyChanged += (s, e) => DataViewer.ItemsSource = ViewModel.VisibleRows;
         }
+
+        private void OnViewModelChanged(SctViewModel oldViewModel, SctViewModel newViewModel)
+        {
+            if (oldViewModel != null)
+            {
+                oldViewModel.PropertyChanged -= OnRowsChanged;
+            }
+
+            if (newViewModel != null)
+            {
+                newViewModel.PropertyChanged += OnRowsChanged;
+            }
+
+            Build();
+        }
+
+        private void OnRowsChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) => DataViewer.ItemsSource = ViewModel.VisibleRows;
     }
 }
 
