@@ -10,17 +10,14 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using NationalInstruments.Composition;
-using NationalInstruments.Controls;
 using NationalInstruments.Core;
 using NationalInstruments.DocumentModel;
 using NationalInstruments.InstrumentFramework;
 using NationalInstruments.InstrumentFramework.Camera;
 using NationalInstruments.InstrumentFramework.Camera.Internal;
 using NationalInstruments.InstrumentFramework.Document.SourceModel;
-using NationalInstruments.InstrumentFramework.Internal;
 using NationalInstruments.SourceModel;
 using SimulatedCamera;
-using CameraStrings = NationalInstruments.InstrumentFramework.Camera.Resources.Strings;
 using Instrument = NationalInstruments.InstrumentFramework.Camera.Internal.Instrument;
 
 namespace InstrumentHost
@@ -56,6 +53,9 @@ namespace InstrumentHost
 
         /// <summary>The document the plug-in's document type created.</summary>
         private static TaskDocument document;
+
+        /// <summary>The host's view model of the instrument.</summary>
+        private static HostViewModel viewModel;
 
         /// <summary>Gets the instrument's memento.</summary>
         private static InstrumentMemento Memento => (InstrumentMemento)instrument.Memento;
@@ -151,6 +151,7 @@ namespace InstrumentHost
             var instrumentFactory = (IInstrumentFactory)Activator.CreateInstance(factoryType);
             Console.WriteLine("instrument factory: " + instrumentFactory.Name + ", signal type: " + instrumentFactory.SignalType);
             instrument = (Instrument)instrumentFactory.CreateInstrument(parameters);
+            viewModel = new HostViewModel(instrument);
             var documentType = (BaseTaskDocumentType)Activator.CreateInstance(documentTypeType);
             documentType.Host = new CompositionHost();
             document = (TaskDocument)documentType.CreateDocument(new Envoy());
@@ -241,7 +242,7 @@ namespace InstrumentHost
 
         /// <summary>
         /// Selects a camera: the first channel comes from the device-manager pane; later choices
-        /// go through the camera combo box, as InstrumentViewModel.OnCameraChange builds it.
+        /// go through the view model's camera combo box.
         /// </summary>
         private static void Select(string camera)
         {
@@ -257,16 +258,13 @@ namespace InstrumentHost
             }
             else
             {
-                var channel = Memento.SelectedChannel;
-                var strategy = new EnumViewModelAttributeStrategyForEnumAttributeWithChannelRemoveCreate<string>(instrument, channel.Source);
-                var comboBox = channel.Source.CreateEnumViewModelAttribute(instrument, null, CameraStrings.SelectedCamera, EnumControlType.Combo, strategy);
-                var entry = channel.Source.SupportedEnumValueInformationPairs.FirstOrDefault(pair => pair.Key == source);
+                var entry = Memento.SelectedChannel.Source.SupportedEnumValueInformationPairs.FirstOrDefault(pair => pair.Key == source);
                 if (entry.Value == null)
                 {
                     throw new ArgumentException("unknown camera '" + camera + "'");
                 }
 
-                comboBox.CurrentValueAsString = entry.Value.ValueAsString;
+                viewModel.CameraSource.CurrentValueAsString = entry.Value.ValueAsString;
             }
 
             Console.WriteLine("selected '" + Memento.SelectedChannel.Source.CurrentValueAsString + "', " + Memento.SelectedChannel.AllCameraAttributes.Count() + " attributes");
