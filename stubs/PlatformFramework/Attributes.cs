@@ -50,8 +50,6 @@ namespace NationalInstruments.InstrumentFramework
     /// <summary>Units description.</summary>
     public interface IUnits
     {
-        /// <summary>Gets the units.</summary>
-        Units Units { get; }
     }
 
     /// <summary>Creates units.</summary>
@@ -60,12 +58,11 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Creates units for an integer attribute.</summary>
         public static IUnits CreateIntegerUnits(Units units)
         {
-            return new IntegerUnits { Units = units };
+            return new IntegerUnits();
         }
 
         private sealed class IntegerUnits : IUnits
         {
-            public Units Units { get; set; }
         }
     }
 
@@ -414,7 +411,7 @@ namespace NationalInstruments.InstrumentFramework
         /// <inheritdoc />
         public IEnumViewModelAttribute CreateEnumViewModelAttribute(IInstrument instrument, IChannel channel, string label, EnumControlType controlType, IEnumViewModelAttributeStrategy strategy)
         {
-            return new EnumViewModelAttribute(this, instrument, strategy) { Label = label };
+            return new EnumViewModelAttribute(this, instrument, strategy);
         }
 
         /// <inheritdoc />

@@ -20,9 +20,6 @@ namespace NationalInstruments.InstrumentFramework
     /// <summary>Converts an instrument's configuration to and from JSON.</summary>
     public interface IConfigurationLexicon
     {
-        /// <summary>Gets the category the instrument's configuration goes under.</summary>
-        string InstrumentCategory { get; }
-
         /// <summary>Gets the key of the channel list.</summary>
         string Channels { get; }
 
@@ -45,7 +42,7 @@ namespace NationalInstruments.InstrumentFramework.Configuration
     /// </summary>
     public abstract class BaseConfigurationLexicon : BaseLexicon, IConfigurationLexicon
     {
-        /// <inheritdoc />
+        /// <summary>Gets the category the instrument's configuration goes under.</summary>
         public abstract string InstrumentCategory { get; }
 
         /// <inheritdoc />

@@ -95,8 +95,6 @@ namespace NationalInstruments.Core
     /// </summary>
     public class RenderData
     {
-        /// <summary>Gets or sets the resource the drawing comes from.</summary>
-        public Uri Source { get; set; }
     }
 
     /// <summary>
@@ -115,7 +113,7 @@ namespace NationalInstruments.Core
         /// </summary>
         public static NineGridData FromUri(Uri uri)
         {
-            return uri == null ? null : new NineGridData { Source = uri };
+            return uri == null ? null : new NineGridData();
         }
     }
 
@@ -140,9 +138,6 @@ namespace NationalInstruments.Core
     /// </summary>
     public interface ICommandEx
     {
-        /// <summary>Gets or sets the unique identifier.</summary>
-        string UniqueId { get; set; }
-
         /// <summary>Gets or sets the label.</summary>
         string LabelTitle { get; set; }
     }

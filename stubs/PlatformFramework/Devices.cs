@@ -86,7 +86,6 @@ namespace NationalInstruments.InstrumentFramework
             SyncDomainInfo syncDomain)
         {
             Name = name;
-            HelpSource = helpSource;
             DeviceType = deviceType;
             ProductIdentifier = productIdentifier;
             Source = source;
@@ -96,9 +95,6 @@ namespace NationalInstruments.InstrumentFramework
 
         /// <inheritdoc />
         public string Name { get; }
-
-        /// <summary>Gets the help source.</summary>
-        public IHelpSource HelpSource { get; }
 
         /// <inheritdoc />
         public DeviceType DeviceType { get; }
@@ -153,9 +149,6 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Adds devices and raises their arrival.</summary>
         void AddDevices(IEnumerable<DeviceCreationInformation> devices);
 
-        /// <summary>Removes the devices of the sources and raises their removal.</summary>
-        void RemoveDevices(IEnumerable<string> sources);
-
         /// <summary>Returns the first present device of the type, or null.</summary>
         IDeviceInformation FirstOrDefault(DeviceType deviceType);
     }
@@ -180,7 +173,7 @@ namespace NationalInstruments.InstrumentFramework
             DevicesChanged?.Invoke(added.Select(device => device.Name).ToList());
         }
 
-        /// <inheritdoc />
+        /// <summary>Removes the devices of the sources and raises their removal.</summary>
         public void RemoveDevices(IEnumerable<string> sources)
         {
             var removed = Devices.Where(device => sources.Contains(device.Source)).ToList();

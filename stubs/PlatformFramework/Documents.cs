@@ -14,10 +14,9 @@ namespace NationalInstruments.Shell
     public sealed class ExportEnvoyServiceFactoryAttribute : Attribute
     {
         /// <summary>Initializes a new instance of the <see cref="ExportEnvoyServiceFactoryAttribute"/> class.</summary>
-        public ExportEnvoyServiceFactoryAttribute(Type serviceType) => ServiceType = serviceType;
-
-        /// <summary>Gets the service type.</summary>
-        public Type ServiceType { get; }
+        public ExportEnvoyServiceFactoryAttribute(Type serviceType)
+        {
+        }
     }
 
     /// <summary>A document the shell shows.</summary>
@@ -26,11 +25,7 @@ namespace NationalInstruments.Shell
         /// <summary>Initializes a new instance of the <see cref="Document"/> class.</summary>
         protected Document(ICompositionHost host)
         {
-            Host = host;
         }
-
-        /// <summary>Gets the composition host.</summary>
-        public ICompositionHost Host { get; }
     }
 }
 
@@ -68,10 +63,9 @@ namespace NationalInstruments.Core
     public sealed class ProvidedInterfaceAttribute : Attribute
     {
         /// <summary>Initializes a new instance of the <see cref="ProvidedInterfaceAttribute"/> class.</summary>
-        public ProvidedInterfaceAttribute(Type interfaceType) => InterfaceType = interfaceType;
-
-        /// <summary>Gets the interface.</summary>
-        public Type InterfaceType { get; }
+        public ProvidedInterfaceAttribute(Type interfaceType)
+        {
+        }
     }
 }
 
@@ -93,8 +87,6 @@ namespace NationalInstruments.SoftFrontPanel.Design
     /// <summary>A soft front panel.</summary>
     public interface ISoftFrontPanel
     {
-        /// <summary>Gets the instrument name the panel pairs with.</summary>
-        string InstrumentName { get; }
     }
 
     /// <summary>Base of soft front panels.</summary>
@@ -103,7 +95,7 @@ namespace NationalInstruments.SoftFrontPanel.Design
         /// <summary>Initializes a new instance of the <see cref="BaseSoftFrontPanel"/> class.</summary>
         protected BaseSoftFrontPanel(string instrumentName) => InstrumentName = instrumentName;
 
-        /// <inheritdoc />
+        /// <summary>Gets the instrument name the panel pairs with.</summary>
         public string InstrumentName { get; }
     }
 }

@@ -73,7 +73,6 @@ namespace NationalInstruments.InstrumentFramework
             Name = name;
             Alias = alias;
             Source = source;
-            ChannelIndex = channelIndex;
             ChannelCollection = channelCollection;
             DeviceCapabilities = deviceCapabilities;
         }
@@ -86,9 +85,6 @@ namespace NationalInstruments.InstrumentFramework
 
         /// <summary>Gets the source.</summary>
         public string Source { get; }
-
-        /// <summary>Gets the index.</summary>
-        public int ChannelIndex { get; }
 
         /// <summary>Gets the collection the channel belongs to.</summary>
         public IChannelCollection ChannelCollection { get; }
@@ -107,7 +103,6 @@ namespace NationalInstruments.InstrumentFramework
         {
             Name = parameters.Name;
             Alias = parameters.Alias;
-            ChannelCollection = parameters.ChannelCollection;
             DeviceCapabilities = parameters.DeviceCapabilities;
             SupportedSources = new Attribute<string[]>(AttributeAccessBehavior.AlwaysReadOnly, UpdateBehavior.DoNothing, new HelpSource(), new string[0]);
         }
@@ -117,7 +112,6 @@ namespace NationalInstruments.InstrumentFramework
         {
             Name = clone.Name;
             Alias = clone.Alias;
-            ChannelCollection = channelCollection;
             DeviceCapabilities = clone.DeviceCapabilities;
             SupportedSources = new Attribute<string[]>(AttributeAccessBehavior.AlwaysReadOnly, UpdateBehavior.DoNothing, new HelpSource(), clone.SupportedSources.CurrentValue);
         }
@@ -127,9 +121,6 @@ namespace NationalInstruments.InstrumentFramework
 
         /// <inheritdoc />
         public string Alias { get; }
-
-        /// <summary>Gets the collection the channel belongs to.</summary>
-        public IChannelCollection ChannelCollection { get; }
 
         /// <summary>Gets the capabilities of the devices.</summary>
         public BaseCompositeDeviceCapabilities<TDeviceCapabilities> DeviceCapabilities { get; }

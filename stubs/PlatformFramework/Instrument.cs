@@ -112,8 +112,6 @@ namespace NationalInstruments.InstrumentFramework
     /// <summary>Presentation of instrument panels.</summary>
     public enum InstrumentPanelsPresentation
     {
-        /// <summary>Panels are docked.</summary>
-        Docked,
     }
 
     /// <summary>Stores captured data.</summary>
@@ -138,14 +136,6 @@ namespace NationalInstruments.InstrumentFramework
     /// <summary>Records data.</summary>
     public interface IDataRecorder
     {
-        /// <summary>Gets a value indicating whether recording is supported.</summary>
-        bool SupportsRecording { get; }
-
-        /// <summary>Gets a value indicating whether it can record now.</summary>
-        bool CanRecord { get; }
-
-        /// <summary>Gets or sets the observer.</summary>
-        IDataRecorderObserver RecorderObserver { get; set; }
     }
 
     /// <summary>What the host hands to an instrument factory.</summary>
@@ -256,9 +246,6 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Gets the channel queue manager.</summary>
         IChannelQueueManager ChannelQueueManager { get; }
 
-        /// <summary>Gets the poll interval in milliseconds.</summary>
-        double PollInterval { get; }
-
         /// <summary>Runs the action, then updates the hardware by its behavior.</summary>
         void UpdateHardwareWithAction(UpdateAction action);
 
@@ -268,29 +255,11 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Removes a channel-collection observer.</summary>
         void RemoveChannelCollectionObserver(IChannelCollectionObserver observer);
 
-        /// <summary>Starts running.</summary>
-        void Start();
-
-        /// <summary>Runs one poll.</summary>
-        void Poll();
-
-        /// <summary>Stops running.</summary>
-        void Stop();
-
-        /// <summary>Aborts running.</summary>
-        void Cancel();
-
-        /// <summary>Saves the driver's configuration.</summary>
-        void SaveConfiguration();
-
         /// <summary>Writes the configuration into the container.</summary>
         void ExportConfiguration(JContainer container);
 
         /// <summary>Reads the configuration from the container.</summary>
         void ImportConfiguration(JContainer container);
-
-        /// <summary>Creates the instrument's view model.</summary>
-        IInstrumentViewModel CreateInstrumentViewModel(ICompositionHost host);
     }
 
     /// <summary>The operations of an instrument.</summary>
@@ -298,9 +267,6 @@ namespace NationalInstruments.InstrumentFramework
     {
         /// <summary>Gets the driver operations.</summary>
         TDriverOperations DriverOperations { get; }
-
-        /// <summary>Gets or sets the data store.</summary>
-        IDataStore DataStore { get; set; }
 
         /// <summary>Queries the configuration.</summary>
         void QueryConfiguration(TMemento instrumentMemento);
@@ -347,9 +313,8 @@ namespace NationalInstruments.InstrumentFramework
             Memento = CreateInstrumentMemento(DeviceManager, ChannelQueueManager, DriverFactory);
             InstrumentOperations = CreateInstrumentOperations(DriverFactory, (TDriverOperations)DriverFactory.CreateDriverOperations(), NotificationCollection);
             Lexicon = CreateConfigurationLexicon();
-            RunModeInformation = CreateRunModeInformation();
+            CreateRunModeInformation();
             DataStore = new DataStore();
-            InstrumentOperations.DataStore = DataStore;
             DeviceManager.DevicesChanged += OnDevicesChanged;
         }
 
@@ -361,7 +326,7 @@ namespace NationalInstruments.InstrumentFramework
         /// <inheritdoc />
         public IChannelQueueManager ChannelQueueManager { get; }
 
-        /// <inheritdoc />
+        /// <summary>Gets the poll interval in milliseconds.</summary>
         public double PollInterval => ((IPollingInstrumentOperations<TMemento, TDriverOperations>)InstrumentOperations).GetPollInterval(Memento);
 
         /// <summary>Gets the operations.</summary>
@@ -369,9 +334,6 @@ namespace NationalInstruments.InstrumentFramework
 
         /// <summary>Gets the lexicon.</summary>
         public IConfigurationLexicon Lexicon { get; }
-
-        /// <summary>Gets the run-mode information.</summary>
-        public IRunModeInformation RunModeInformation { get; }
 
         /// <summary>Gets the device manager.</summary>
         public IDeviceManager DeviceManager { get; }
@@ -388,16 +350,16 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Gets the data store.</summary>
         protected IDataStore DataStore { get; }
 
-        /// <inheritdoc />
+        /// <summary>Gets a value indicating whether recording is supported.</summary>
         public abstract bool SupportsRecording { get; }
 
-        /// <inheritdoc />
+        /// <summary>Gets a value indicating whether it can record now.</summary>
         public abstract bool CanRecord { get; }
 
         /// <summary>Gets a value indicating whether data can be captured.</summary>
         public abstract bool CanCapture { get; }
 
-        /// <inheritdoc />
+        /// <summary>Gets or sets the observer.</summary>
         public abstract IDataRecorderObserver RecorderObserver { get; set; }
 
         /// <summary>Gets a value indicating whether there can be several channels.</summary>
@@ -424,13 +386,13 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Gets the filter for device discovery events.</summary>
         protected abstract IDeviceDiscoveryNotificationFilter FilterForDeviceEvents { get; }
 
-        /// <inheritdoc />
+        /// <summary>Creates the instrument's view model.</summary>
         public abstract IInstrumentViewModel CreateInstrumentViewModel(ICompositionHost host);
 
         /// <summary>Creates the attribute source managers.</summary>
         public abstract IEnumerable<IAttributeSourceManager> CreateAttributeSourceManagersForInstruments();
 
-        /// <inheritdoc />
+        /// <summary>Saves the driver's configuration.</summary>
         public abstract void SaveConfiguration();
 
         /// <summary>Called when the configuration was updated.</summary>
@@ -466,7 +428,7 @@ namespace NationalInstruments.InstrumentFramework
             }
         }
 
-        /// <inheritdoc />
+        /// <summary>Starts running.</summary>
         public void Start()
         {
             if (running)
@@ -479,7 +441,7 @@ namespace NationalInstruments.InstrumentFramework
             NotifyViewModels(Enumerable.Empty<IAttribute>());
         }
 
-        /// <inheritdoc />
+        /// <summary>Runs one poll.</summary>
         public void Poll()
         {
             if (!running)
@@ -491,7 +453,7 @@ namespace NationalInstruments.InstrumentFramework
             NotifyViewModels(Enumerable.Empty<IAttribute>());
         }
 
-        /// <inheritdoc />
+        /// <summary>Stops running.</summary>
         public void Stop()
         {
             if (!running)
@@ -505,7 +467,7 @@ namespace NationalInstruments.InstrumentFramework
             NotifyViewModels(Enumerable.Empty<IAttribute>());
         }
 
-        /// <inheritdoc />
+        /// <summary>Aborts running.</summary>
         public void Cancel()
         {
             ((ITriggeredInstrumentOperations<TMemento, TDriverOperations>)InstrumentOperations).Cancel();

@@ -14,8 +14,6 @@ namespace NationalInstruments.SystemDesigner
     /// <summary>How an instrument monitors.</summary>
     public enum MonitorMode
     {
-        /// <summary>No monitoring.</summary>
-        None,
     }
 }
 
@@ -121,8 +119,6 @@ namespace NationalInstruments.InstrumentFramework
     /// <summary>A collection of channels.</summary>
     public interface IChannelCollection
     {
-        /// <summary>Gets the channels.</summary>
-        IEnumerable<IChannel> Channels { get; }
     }
 
     /// <summary>Hears of channels added and removed.</summary>
@@ -149,17 +145,13 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Initializes a new instance of the <see cref="BaseInstrumentMemento"/> class.</summary>
         protected BaseInstrumentMemento(string name, MonitorMode monitorMode, IChannelQueueManager channelQueueManager, IDisplaySettings displaySettings, IDriverAttributeFactory driverAttributeFactory, INameValidator nameValidator, ICeipLogger logger)
         {
-            Name = name;
             ChannelQueueManager = channelQueueManager;
             NameValidator = nameValidator;
             Logger = logger;
             Configuration = AttributeFactory.CreateStringAttribute(AttributeAccessBehavior.AlwaysReadWrite, UpdateBehavior.DoNothing, new HelpSource(), BaseLexicon.EmptyJsonString);
         }
 
-        /// <summary>Gets the name.</summary>
-        public string Name { get; }
-
-        /// <inheritdoc />
+        /// <summary>Gets the channels.</summary>
         public IEnumerable<IChannel> Channels => channels;
 
         /// <summary>Gets the hardware channels.</summary>

@@ -17,17 +17,8 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Gets or sets the identifier.</summary>
         public NotificationIdentifier Identifier { get; set; }
 
-        /// <summary>Gets or sets the title.</summary>
-        public string Title { get; set; }
-
         /// <summary>Gets or sets the message.</summary>
         public string Message { get; set; }
-
-        /// <summary>Gets or sets the details.</summary>
-        public string Details { get; set; }
-
-        /// <summary>Gets or sets a value indicating whether it tells of an error.</summary>
-        public bool IsError { get; set; }
     }
 
     /// <summary>The notifications an instrument shows.</summary>
@@ -63,7 +54,7 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Builds an error notification carrying the message.</summary>
         public static Notification AnnounceCustomError(string title, string message, string details, IInstrumentNotificationCollection notificationCollection, NotificationIdentifier identifier)
         {
-            return new Notification { Identifier = identifier, Title = title, Message = message, Details = details, IsError = true };
+            return new Notification { Identifier = identifier, Message = message };
         }
     }
 }

@@ -42,7 +42,7 @@ namespace NationalInstruments.InstrumentFramework
         /// <summary>Gets a value indicating whether the driver was configured once.</summary>
         public bool Validated { get; internal set; }
 
-        /// <inheritdoc />
+        /// <summary>Gets or sets the data store.</summary>
         public abstract IDataStore DataStore { get; set; }
 
         /// <inheritdoc />

@@ -66,7 +66,6 @@ namespace NationalInstruments.Shell
     public class ShellRelayCommand : ICommandEx
     {
         private readonly Handler execute;
-        private readonly CanExecuteHandler canExecute;
 
         /// <summary>Initializes a new instance of the <see cref="ShellRelayCommand"/> class.</summary>
         public ShellRelayCommand(Handler execute)
@@ -78,7 +77,6 @@ namespace NationalInstruments.Shell
         public ShellRelayCommand(Handler execute, CanExecuteHandler canExecute)
         {
             this.execute = execute;
-            this.canExecute = canExecute;
         }
 
         /// <summary>Runs the command.</summary>
@@ -87,7 +85,7 @@ namespace NationalInstruments.Shell
         /// <summary>Returns whether the command can run.</summary>
         public delegate bool CanExecuteHandler(ICommandParameter parameter, ICompositionHost host, DocumentEditSite site);
 
-        /// <inheritdoc />
+        /// <summary>Gets or sets the unique identifier.</summary>
         public string UniqueId { get; set; }
 
         /// <inheritdoc />
@@ -101,21 +99,17 @@ namespace NationalInstruments.Shell
 
         /// <summary>Runs the command.</summary>
         public void Execute(ICommandParameter parameter, ICompositionHost host, DocumentEditSite site) => execute(parameter, host, site);
-
-        /// <summary>Returns whether the command can run.</summary>
-        public bool CanExecute(ICommandParameter parameter, ICompositionHost host, DocumentEditSite site) => canExecute?.Invoke(parameter, host, site) ?? true;
     }
 
     /// <summary>A command placed in a menu or tool bar.</summary>
     public class ShellCommandInstance : ICommandEx
     {
         /// <summary>Initializes a new instance of the <see cref="ShellCommandInstance"/> class.</summary>
-        public ShellCommandInstance(ICommandEx command) => Command = command;
+        public ShellCommandInstance(ICommandEx command)
+        {
+        }
 
-        /// <summary>Gets the command.</summary>
-        public ICommandEx Command { get; }
-
-        /// <inheritdoc />
+        /// <summary>Gets or sets the unique identifier.</summary>
         public string UniqueId { get; set; }
 
         /// <inheritdoc />

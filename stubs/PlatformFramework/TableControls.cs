@@ -1,6 +1,6 @@
 // Stand-in for the host's configuration table controls (WPF-facing): the table control attaches
-// its behavior, asks it for column properties, cell popups and the cell template provider, and
-// shows the view model's rows; the table tool bar hands filter text to its handler.
+// its behavior, asks it for column properties, and shows the view model's rows; the table tool bar
+// hands filter text to its handler.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,9 +19,6 @@ namespace NationalInstruments.Controls.Primitives.Tables
     /// <summary>How rows are selected.</summary>
     public enum DataViewerSelectionMode
     {
-        /// <summary>One row.</summary>
-        Single,
-
         /// <summary>Several rows.</summary>
         Extended,
     }
@@ -29,9 +26,6 @@ namespace NationalInstruments.Controls.Primitives.Tables
     /// <summary>Units of a column width.</summary>
     public enum DataViewerLengthUnitType
     {
-        /// <summary>Pixels.</summary>
-        Pixel,
-
         /// <summary>A share of the remaining width.</summary>
         Star,
     }
@@ -42,23 +36,12 @@ namespace NationalInstruments.Controls.Primitives.Tables
         /// <summary>Initializes a new instance of the <see cref="DataViewerLength"/> struct.</summary>
         public DataViewerLength(double value, DataViewerLengthUnitType unitType)
         {
-            Value = value;
-            UnitType = unitType;
         }
-
-        /// <summary>Gets the value.</summary>
-        public double Value { get; }
-
-        /// <summary>Gets the units.</summary>
-        public DataViewerLengthUnitType UnitType { get; }
     }
 
     /// <summary>A column of a data viewer.</summary>
     public class DataViewerTemplateColumn
     {
-        /// <summary>Gets or sets the header.</summary>
-        public string Header { get; set; }
-
         /// <summary>Gets or sets a value indicating whether users can sort by the column.</summary>
         public bool CanUserSort { get; set; } = true;
 
@@ -67,9 +50,6 @@ namespace NationalInstruments.Controls.Primitives.Tables
 
         /// <summary>Gets or sets the minimum width.</summary>
         public double MinWidth { get; set; }
-
-        /// <summary>Gets or sets the provider of cell templates.</summary>
-        public ISctCellTemplateProvider CellTemplateProvider { get; set; }
     }
 
     /// <summary>Shows rows in columns.</summary>
@@ -77,9 +57,6 @@ namespace NationalInstruments.Controls.Primitives.Tables
     {
         /// <summary>Gets or sets how rows are selected.</summary>
         public DataViewerSelectionMode SelectionMode { get; set; }
-
-        /// <summary>Gets the columns.</summary>
-        public IList<DataViewerTemplateColumn> Columns { get; } = new List<DataViewerTemplateColumn>();
     }
 }
 
@@ -88,8 +65,6 @@ namespace NationalInstruments.Controls.Tables.View
     /// <summary>A configuration table.</summary>
     public interface IScalableConfigurationTable
     {
-        /// <summary>Gets the view model.</summary>
-        SctViewModel ViewModel { get; }
     }
 
     /// <summary>A cell of a table.</summary>
@@ -108,8 +83,6 @@ namespace NationalInstruments.Controls.Tables.View
     /// <summary>A popup that edits a cell.</summary>
     public interface ICellPopup
     {
-        /// <summary>Gets the cell.</summary>
-        ICell Cell { get; }
     }
 
     /// <summary>Provides cell templates.</summary>
@@ -117,24 +90,13 @@ namespace NationalInstruments.Controls.Tables.View
     {
     }
 
-    /// <summary>A popup that offers the cell's available values.</summary>
+    /// <summary>A popup that edits a cell.</summary>
     public class CellPopup : ICellPopup
     {
         /// <summary>Initializes a new instance of the <see cref="CellPopup"/> class.</summary>
         public CellPopup(IScalableConfigurationTable table, ICell cell)
         {
-            Table = table;
-            Cell = cell;
         }
-
-        /// <summary>Gets the table.</summary>
-        public IScalableConfigurationTable Table { get; }
-
-        /// <inheritdoc />
-        public ICell Cell { get; }
-
-        /// <summary>Gets the values offered.</summary>
-        public IEnumerable<object> Choices => Cell.Row.AvailableValues(Cell.Column);
     }
 
     /// <summary>Behavior of a table's data viewer.</summary>
@@ -165,8 +127,6 @@ namespace NationalInstruments.Controls.Tables.View
         /// <summary>Sets a column's properties.</summary>
         protected virtual void SetColumnProperties(ColumnDescriptor columnDescriptor, DataViewerTemplateColumn column)
         {
-            column.Header = columnDescriptor.Column.Header;
-            column.CellTemplateProvider = CellTemplateProvider;
         }
 
         /// <summary>Called when attached.</summary>
@@ -190,7 +150,7 @@ namespace NationalInstruments.Controls.Tables.View
         /// <summary>Gets the data viewer.</summary>
         public DataViewer DataViewer { get; } = new DataViewer();
 
-        /// <inheritdoc />
+        /// <summary>Gets or sets the view model.</summary>
         public SctViewModel ViewModel
         {
             get => (SctViewModel)GetValue(ViewModelProperty);
@@ -208,9 +168,6 @@ namespace NationalInstruments.Controls.Tables.View
             }
         }
 
-        /// <summary>Opens the popup of a cell, when the behavior gives it one.</summary>
-        public ICellPopup OpenPopup(ICell cell) => behavior != null && behavior.CellHasPopup(cell) ? behavior.CreateCellPopup(this, cell) : null;
-
         private void Build()
         {
             if (behavior == null || ViewModel == null)
@@ -219,12 +176,9 @@ namespace NationalInstruments.Controls.Tables.View
             }
 
             behavior.Attach(DataViewer);
-            DataViewer.Columns.Clear();
             foreach (var descriptor in ViewModel.DataSource.Columns)
             {
-                var column = new DataViewerTemplateColumn();
-                behavior.ApplyColumnProperties(descriptor, column);
-                DataViewer.Columns.Add(column);
+                behavior.ApplyColumnProperties(descriptor, new DataViewerTemplateColumn());
             }
 
             DataViewer.ItemsSource = ViewModel.VisibleRows;

@@ -18,25 +18,16 @@ namespace NationalInstruments.Controls.Tables.Model
     /// <summary>A column of a table.</summary>
     public interface IDataColumn
     {
-        /// <summary>Gets the name.</summary>
-        XName Name { get; }
-
-        /// <summary>Gets the header.</summary>
-        string Header { get; }
     }
 
     /// <summary>A message about a row.</summary>
     public interface IMessage<out T>
     {
-        /// <summary>Gets the text.</summary>
-        string Text { get; }
     }
 
     /// <summary>A plain message.</summary>
     public class Message<T> : IMessage<T>
     {
-        /// <inheritdoc />
-        public string Text { get; set; }
     }
 
     /// <summary>The content of a table row.</summary>
@@ -123,15 +114,7 @@ namespace NationalInstruments.Controls.Tables.Model
         /// <summary>Initializes a new instance of the <see cref="DataColumn"/> class.</summary>
         public DataColumn(XName name, string header)
         {
-            Name = name;
-            Header = header;
         }
-
-        /// <inheritdoc />
-        public XName Name { get; }
-
-        /// <inheritdoc />
-        public string Header { get; }
     }
 
     /// <summary>The column that shows the tree.</summary>
@@ -213,14 +196,10 @@ namespace NationalInstruments.Controls.Tables.ViewModel
         public FilterDescription(Predicate<object> predicate, string description)
         {
             Predicate = predicate;
-            Description = description;
         }
 
         /// <summary>Gets what a shown row must match.</summary>
         public Predicate<object> Predicate { get; }
-
-        /// <summary>Gets the description.</summary>
-        public string Description { get; }
     }
 
     /// <summary>
@@ -309,11 +288,7 @@ namespace NationalInstruments.InstrumentFramework.Document.Design
         public TableDataColumn(XName name, string header, Type dataType)
             : base(name, header)
         {
-            DataType = dataType;
         }
-
-        /// <summary>Gets the type of the data.</summary>
-        public Type DataType { get; }
     }
 
     /// <summary>

@@ -130,9 +130,6 @@ namespace NationalInstruments.InstrumentFramework
         /// <inheritdoc />
         public IAttribute Attribute { get; }
 
-        /// <summary>Gets or sets the label.</summary>
-        public string Label { get; set; }
-
         /// <inheritdoc />
         public Type ValueType => Attribute.ValueType;
 

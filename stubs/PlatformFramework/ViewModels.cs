@@ -45,9 +45,6 @@ namespace NationalInstruments.InstrumentFramework
 
         /// <summary>Selects channels.</summary>
         void SelectChannels(IEnumerable<IChannelViewModel> channels);
-
-        /// <summary>Creates the visualization view.</summary>
-        IInstrumentView CreateVisualizationView();
     }
 
     /// <summary>Base of view models.</summary>
@@ -65,7 +62,6 @@ namespace NationalInstruments.InstrumentFramework.Document.Design
     public abstract class BaseInstrumentViewModel : BaseViewModel, IInstrumentViewModel
     {
         private readonly List<IViewModelAttributeActionList> actionLists = new List<IViewModelAttributeActionList>();
-        private readonly List<IFinalizeViewModelObserver> finalizeObservers = new List<IFinalizeViewModelObserver>();
         private IModelAttributeActionList modelAttributeActionList;
 
         /// <summary>Initializes a new instance of the view model.</summary>
@@ -78,9 +74,6 @@ namespace NationalInstruments.InstrumentFramework.Document.Design
         /// <inheritdoc />
         public IInstrument Instrument { get; }
 
-        /// <summary>Gets the selected channels.</summary>
-        public IEnumerable<IChannelViewModel> SelectedChannels { get; private set; } = Enumerable.Empty<IChannelViewModel>();
-
         /// <summary>Gets the captured data.</summary>
         public abstract IEnumerable<IData> CaptureData { get; }
 
@@ -90,7 +83,7 @@ namespace NationalInstruments.InstrumentFramework.Document.Design
         /// <summary>Gets a value indicating whether capture is supported.</summary>
         public abstract bool SupportsCapture { get; }
 
-        /// <inheritdoc />
+        /// <summary>Creates the visualization view.</summary>
         public abstract IInstrumentView CreateVisualizationView();
 
         /// <inheritdoc />
@@ -107,13 +100,14 @@ namespace NationalInstruments.InstrumentFramework.Document.Design
         public void RemoveAttributeActionList(IViewModelAttributeActionList actionList) => actionLists.Remove(actionList);
 
         /// <inheritdoc />
-        public void SelectChannels(IEnumerable<IChannelViewModel> channels) => SelectedChannels = channels.ToList();
+        public void SelectChannels(IEnumerable<IChannelViewModel> channels)
+        {
+        }
 
         /// <summary>Adds an observer told when the view model is finalized.</summary>
-        public void AddFinalizeObserver(IFinalizeViewModelObserver observer) => finalizeObservers.Add(observer);
-
-        /// <summary>Finalizes the view model.</summary>
-        public void FinalizeViewModel() => finalizeObservers.ToList().ForEach(observer => observer.FinalizeViewModel());
+        public void AddFinalizeObserver(IFinalizeViewModelObserver observer)
+        {
+        }
 
         /// <summary>Creates the model action list.</summary>
         protected abstract IModelAttributeActionList CreateModelAttributeActionList();
