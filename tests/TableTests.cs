@@ -31,7 +31,7 @@ namespace Camera.Tests
         }
 
         [Fact]
-        public void EditsConvertTextAndAreRefusedForReadOnlyRows()
+        public void EditsConvertTextAndAreRefusedForReadOnlyRowsOrUnconvertibleText()
         {
             channel.CreateTableRowViewModels(instrument, dataSource);
             var rows = dataSource.TableRowsContent.Cast<TableRowContent>().ToList();
@@ -40,6 +40,7 @@ namespace Camera.Tests
 
             Assert.Equal(new[] { width }, dataSource.SetValue(new[] { new DataRowRange(width, width) }, dataSource.AttributeColumn, "32"));
             Assert.Empty(dataSource.SetValue(new[] { new DataRowRange(frameCount, frameCount) }, dataSource.AttributeColumn, "5"));
+            Assert.Empty(dataSource.SetValue(new[] { new DataRowRange(width, width) }, dataSource.AttributeColumn, "wide"));
             Assert.False(rows[0].IsEditable(dataSource.AttributeColumn));
             Assert.Equal(32L, rows[width].CameraAttribute.CurrentValueAsObject);
             Assert.Equal(0L, rows[frameCount].CameraAttribute.CurrentValueAsObject);

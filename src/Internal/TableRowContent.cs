@@ -114,9 +114,19 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
 
             var viewModelAttribute = this.instrumentAttributeForDataColumn[column];
             // IConvertible values are converted to the attribute's ValueType first; for example,
-            // the string "12" becomes 12 for an integer attribute. Values that are not
-            // IConvertible are assigned unchanged.
-            viewModelAttribute.CurrentValueAsObject = newValue is IConvertible ? Convert.ChangeType(newValue, viewModelAttribute.ValueType) : newValue;
+            // the string "12" becomes 12 for an integer attribute. A value that does not convert
+            // is refused. Values that are not IConvertible are assigned unchanged.
+            object value;
+            try
+            {
+                value = newValue is IConvertible ? Convert.ChangeType(newValue, viewModelAttribute.ValueType) : newValue;
+            }
+            catch (Exception exception) when (exception is FormatException || exception is InvalidCastException || exception is OverflowException)
+            {
+                return false;
+            }
+
+            viewModelAttribute.CurrentValueAsObject = value;
             // Only the attribute is written here. The cell value is updated later, when the
             // attribute's action list calls RefreshAttributeValue.
             return true;
