@@ -169,7 +169,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
         {
             // Nothing changes when no frame is available; the image attribute changes only on a
             // successful read.
-            if (DriverOperations.TryRead(out var imagePtr, out var serialNumber))
+            if (DriverOperations.TryRead(out var imagePtr, out var bufferNumber))
             {
                 lock (instrumentMemento)
                 {

@@ -346,8 +346,8 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
             Channel channel = InstrumentMemento.SelectedChannel;
             // The combo box is rebuilt with a strategy that removes and recreates the channel when
             // the camera changes.
-            var stragety = new EnumViewModelAttributeStrategyForEnumAttributeWithChannelRemoveCreate<string>(Instrument, channel.Source);
-            CameraSource = channel.Source.CreateEnumViewModelAttribute(Instrument, null, InstrumentCameraResources.SelectedCamera, EnumControlType.Combo, stragety);
+            var strategy = new EnumViewModelAttributeStrategyForEnumAttributeWithChannelRemoveCreate<string>(Instrument, channel.Source);
+            CameraSource = channel.Source.CreateEnumViewModelAttribute(Instrument, null, InstrumentCameraResources.SelectedCamera, EnumControlType.Combo, strategy);
 
             // Do not reintroduce table rows unless the selected camera changed.
             if (channel.UpdateAttributeTree)

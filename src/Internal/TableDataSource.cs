@@ -47,7 +47,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
 
         private readonly List<ITableRowViewModel> tableViewModels = new List<ITableRowViewModel>();
         private readonly List<TableRowContent> tableContents = new List<TableRowContent>();
-        private readonly List<IViewModelAttributeActionList> attributeActionList = new List<IViewModelAttributeActionList>();
+        private readonly List<IViewModelAttributeActionList> attributeActionLists = new List<IViewModelAttributeActionList>();
         
         public TableDataSource()
         {
@@ -115,7 +115,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
                     // Each action list is both registered with the view model and kept here, so
                     // RemoveRows can unregister it later.
                     InstrumentViewModel.AddAttributeActionList(attributeActionList);
-                    this.attributeActionList.Add(attributeActionList);
+                    this.attributeActionLists.Add(attributeActionList);
                 }
 
                 var tableRowViewModel = new TableRowViewModel(attrViewModel);
@@ -134,7 +134,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
         public void RemoveRows()
         {
             // Remove attribute actions.
-            foreach (IViewModelAttributeActionList viewModelAttributeActionList in attributeActionList)
+            foreach (IViewModelAttributeActionList viewModelAttributeActionList in attributeActionLists)
             {
                 // Action lists are unregistered before the rows are cleared, so none stay attached
                 // to rows that no longer exist.
@@ -144,7 +144,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
             Clear();
             tableViewModels.Clear();
             tableContents.Clear();
-            attributeActionList.Clear();
+            attributeActionLists.Clear();
 
             // Restarting the index keeps the sort order of a rebuilt table starting from zero.
             rowIndex = 0;

@@ -91,10 +91,10 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
                 return Enumerable.Empty<string>();
             }
 
-            var viewModelAttribute1 = (viewModelAttribute as IEnumViewModelAttribute);
+            var enumViewModelAttribute = (viewModelAttribute as IEnumViewModelAttribute);
             // Only enabled enum entries are offered as choices. Non-enum attributes and unmapped
             // columns both give an empty sequence.
-            return viewModelAttribute1 is not null ? viewModelAttribute1.SupportedValuesAndInformation.Where(pair => pair.Enabled).Select(pair => pair.ValueAsString) : Enumerable.Empty<string>();
+            return enumViewModelAttribute is not null ? enumViewModelAttribute.SupportedValuesAndInformation.Where(pair => pair.Enabled).Select(pair => pair.ValueAsString) : Enumerable.Empty<string>();
         }
 
         /// <summary>
