@@ -75,22 +75,22 @@ namespace NationalInstruments.InstrumentFramework.Camera
         {
             // The dropdown and small icons render the same 16x16 resource; each getter builds a
             // new image on every read.
-            get { return ((RenderData)Resources.NineGridImages.camera_16x16).NineGridToImage(new System.Windows.Size(16, 16)); }
+            get { return Resources.NineGridImages.camera_16x16.NineGridToImage(new System.Windows.Size(16, 16)); }
         }
 
         public ImageSource IconSmall
         {
-            get { return ((RenderData)Resources.NineGridImages.camera_16x16).NineGridToImage(new System.Windows.Size(16, 16)); }
+            get { return Resources.NineGridImages.camera_16x16.NineGridToImage(new System.Windows.Size(16, 16)); }
         }
 
         public ImageSource IconMedium
         {
-            get { return ((RenderData)Resources.NineGridImages.camera_24x24).NineGridToImage(new System.Windows.Size(24, 24)); }
+            get { return Resources.NineGridImages.camera_24x24.NineGridToImage(new System.Windows.Size(24, 24)); }
         }
 
         public ImageSource IconLarge
         {
-            get { return ((RenderData)Resources.NineGridImages.camera_255x100).NineGridToImage(new System.Windows.Size(255, 100)); }
+            get { return Resources.NineGridImages.camera_255x100.NineGridToImage(new System.Windows.Size(255, 100)); }
         }
 
         public bool HasInputChannels

@@ -110,7 +110,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
 
         public void RefreshAttributes()
         {
-            var memento = Memento as InstrumentMemento;
+            var memento = Memento;
             if (memento == null)
             {
                 return;
@@ -221,8 +221,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
                 DevicePresence.Present,
                 default(SyncDomainInfo));
 
-            DeviceCreationInformation[] c = new DeviceCreationInformation[] { device };
-            DeviceManager.AddDevices(c);
+            DeviceManager.AddDevices(new[] { device });
         }
     }
 }
