@@ -7,9 +7,9 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
     /// <summary>
     /// The InstrumentOperations class.
     /// </summary>
-    /// <seealso cref="NationalInstruments.InstrumentFramework.BaseInstrumentOperations{NationalInstruments.InstrumentFramework.Camera.Internal.InstrumentMemento,NationalInstruments.InstrumentFramework.Camera.Internal.IDriverOperations}" />
-    /// <seealso cref="NationalInstruments.InstrumentFramework.IPollingInstrumentOperations{NationalInstruments.InstrumentFramework.Camera.Internal.InstrumentMemento,NationalInstruments.InstrumentFramework.Camera.Internal.IDriverOperations}" />
-    /// <seealso cref="NationalInstruments.InstrumentFramework.ITriggeredInstrumentOperations{NationalInstruments.InstrumentFramework.Camera.Internal.InstrumentMemento,NationalInstruments.InstrumentFramework.Camera.Internal.IDriverOperations}" />
+    /// <seealso cref="NationalInstruments.InstrumentFramework.BaseInstrumentOperations{NationalInstruments.InstrumentFramework.Camera.Internal.InstrumentMemento,NationalInstruments.InstrumentFramework.Camera.IDriverOperations}" />
+    /// <seealso cref="NationalInstruments.InstrumentFramework.IPollingInstrumentOperations{NationalInstruments.InstrumentFramework.Camera.Internal.InstrumentMemento,NationalInstruments.InstrumentFramework.Camera.IDriverOperations}" />
+    /// <seealso cref="NationalInstruments.InstrumentFramework.ITriggeredInstrumentOperations{NationalInstruments.InstrumentFramework.Camera.Internal.InstrumentMemento,NationalInstruments.InstrumentFramework.Camera.IDriverOperations}" />
     internal sealed class InstrumentOperations : BaseInstrumentOperations<InstrumentMemento, IDriverOperations>, IPollingInstrumentOperations<InstrumentMemento, IDriverOperations>, ITriggeredInstrumentOperations<InstrumentMemento, IDriverOperations>
     {
         /// <summary>
