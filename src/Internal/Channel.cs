@@ -34,7 +34,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
 
             AllCameraAttributes = Enumerable.Empty<IDriverAttribute>();
             // The HashSet drops duplicate source names before they become the supported list.
-            SupportedSources.CurrentValue = new System.Collections.Generic.HashSet<string>(GetSupportedSources()).ToArray();
+            SupportedSources.CurrentValue = new HashSet<string>(GetSupportedSources()).ToArray();
             Configuration = ((BaseInstrumentMemento)parameters.ChannelCollection).Configuration.CurrentValue;
 
             // Clears a stale connection error left from an earlier session before this channel

@@ -30,7 +30,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
         /// Keyed by camera source name; holds the last configuration string seen while that camera
         /// was selected. Filled and read only in CreateChannel.
         /// </summary>
-        private readonly System.Collections.Generic.IDictionary<string, string> configurationForSource = new System.Collections.Generic.Dictionary<string, string>();
+        private readonly IDictionary<string, string> configurationForSource = new Dictionary<string, string>();
         /// <summary>
         /// Built once in the constructor and returned from FilterForDeviceEvents, so every
         /// discovery event is filtered the same way.
@@ -93,7 +93,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
         #region IBrowseableInstrumentMemento Methods
 
         /// <inheritdoc />
-        public IEnumerable<IDataInformation> DataNamesAndTypes { get; } = System.Linq.Enumerable.Empty<IDataInformation>();
+        public IEnumerable<IDataInformation> DataNamesAndTypes { get; } = Enumerable.Empty<IDataInformation>();
 
         #endregion IBrowseableInstrumentMemento Methods
 
@@ -158,7 +158,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
         /// <inheritdoc/>
         protected override IEnumerable<IViewModelAttribute> CreateMementoConfigurationPaneViewModelAttributesForDocument(IInstrument instrument)
         {
-            return System.Linq.Enumerable.Empty<IViewModelAttribute>();
+            return Enumerable.Empty<IViewModelAttribute>();
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
         /// </summary>
         protected override IEnumerable<IAttribute> CollectSynchronizedAttributes()
         {
-            return System.Linq.Enumerable.Empty<IAttribute>();
+            return Enumerable.Empty<IAttribute>();
         }
 
         /// <summary>

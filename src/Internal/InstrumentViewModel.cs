@@ -281,7 +281,7 @@ namespace NationalInstruments.InstrumentFramework.Camera.Internal
         /// <returns>An enumerable of attributes.</returns>
         protected override IEnumerable<IAttribute> GetAttributesCausingLayoutChange()
         {
-            return System.Linq.Enumerable.Empty<IAttribute>();
+            return Enumerable.Empty<IAttribute>();
         }
 
         #endregion BaseInstrumentViewModel Methods
